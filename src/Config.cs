@@ -1,0 +1,10 @@
+/// <summary>
+/// Server address and shared display text.
+/// </summary>
+public static class Config
+{
+    public const string serverHost = "203.0.113.10";
+    public const int serverPort = 2333;
+
+    public const string starText = "<color=yellow>★</color>";
+}

@@ -1,0 +1,4 @@
+[S2CMessage]
+public class SeverError {
+	public string error;
+}
