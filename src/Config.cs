@@ -3,7 +3,7 @@
 /// </summary>
 public static class Config
 {
-    public const string serverHost = "203.0.113.10";
+    public static readonly string serverHost = System.Environment.GetEnvironmentVariable("SERVER_HOST") ?? "203.0.113.10";
     public const int serverPort = 2333;
 
     public const string starText = "<color=yellow>★</color>";

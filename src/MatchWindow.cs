@@ -516,6 +516,25 @@ public partial class MatchWindow : BaseWindow
         };
     }
 
+    IEnumerator TweenCurrHandCard(List<CardView> hand, int total)
+    {
+        // Hand card i (from 1) moves from where it stands to its slot i/total on the arc.
+        var _tweenList = hand.Select((_view, i) => new
+        {
+            target = _view,
+            from = TransformMerge.From(_view.go.transform),
+            to = arcrectArc.Get((float)(i + 1) / total, true),
+        }).ToList();
+        foreach (float rate in SundryTools.Frames(0.3f))
+        {
+            foreach (var tween in _tweenList)
+            {
+                TransformMerge.Lerp(tween.from, tween.to, rate).Apply(tween.target.go.transform);
+            }
+            yield return null;
+        }
+    }
+
     IEnumerator TweenNewDrawCard(Queue<CardView> newDraw, int order, int total)
     {
         CardView view = newDraw.Dequeue();

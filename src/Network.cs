@@ -22,7 +22,7 @@ public class Network
 	public async Task<bool> Connect()
 	{
 		client = new TcpClient();
-		try{ await client.ConnectAsync("203.0.113.10",2333); }
+		try{ await client.ConnectAsync(Config.serverHost,Config.serverPort); }
 		catch{ return false; }
 		
 		// Reading runs on a pool thread and only queues parsed messages, so handlers run later on

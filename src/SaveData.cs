@@ -54,7 +54,7 @@ public class SaveData {
 	/// <param name="key">指定存储数据的键</param>
 	/// <returns>未找到或类型不符合预期将返回该类型的默认值</returns>
 	public T Get<T>(string key) {
-		return save.ContainsKey(key) ? (T)save[key] : default(T);
+		return save.TryGetValue(key, out var value) && value is T ? (T)value : default(T);
 	}
 
 	/// <summary>

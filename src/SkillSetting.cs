@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using TinyJSON;
 
 /// <summary>
 /// Client-to-server message holding one skill's name and count.

@@ -52,7 +52,7 @@ public class StarSwitch : MonoBehaviour {
 			if(!lighting)
 				_rate = 1 - _rate;
 			transform.localScale = Vector3.one * scaleCurve.Evaluate(_rate);
-			transform.localRotation = Quaternion.Euler(0, 0, scaleCurve.Evaluate(_rate) * 360);
+			transform.localRotation = Quaternion.Euler(0, 0, rotateCurve.Evaluate(_rate) * 360);
 			if(!_imgChanged) {
 				// The sprite swaps once the rate crosses 0.4, which should fall mid-spin.
 				if(lighting ? _rate > 0.4f : _rate < 0.4f) {
