@@ -151,7 +151,7 @@ public class MatchCodeWindow : BaseWindow
     {
         SwitchState(gameobjectPrepare);
         // Host and guest see the opponent line worded from their own side.
-        textOpponent.text = isHost ? $"已进入{info.opponentName}的房间" : $"{info.opponentName}已进入房间";
+        textOpponent.text = isHost ? $"{info.opponentName}已进入房间" : $"已进入{info.opponentName}的房间";
         buttonNotYou.GetComponentInChildren<Text>().text = isHost ? "踢出" : "离开";
         // Only the host may start the match.
         buttonStart.gameObject.SetActive(isHost);
