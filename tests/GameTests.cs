@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 /// <summary>The jobs from sign-in to finding an opponent, each client a run of example/ against the server stand-in.</summary>
@@ -14,6 +15,17 @@ public class GameTests
 		client.Click("PopWindow/Button/Item[0]");
 		client.WaitFor("MainWindow");
 		return client;
+	}
+
+	/// <summary>Both look for a ranked match, the first one waiting first.</summary>
+	internal static void FindMatch(Client first, Client second)
+	{
+		first.Click("MainWindow/Mover/RankMatch");
+		first.WaitFor("BlockScreen");
+		Thread.Sleep(300);
+		second.Click("MainWindow/Mover/RankMatch");
+		first.WaitFor("MatchWindow");
+		second.WaitFor("MatchWindow");
 	}
 
 	internal static string NameOf(Client client) => "玩家" + client.deviceId.Substring(0, 4);
@@ -144,11 +156,9 @@ public class GameTests
 		using (var first = SignIn())
 		using (var second = SignIn())
 		{
-			first.Click("MainWindow/Mover/RankMatch");
-			first.WaitFor("BlockScreen");
-			second.Click("MainWindow/Mover/RankMatch");
-			first.WaitFor("MatchWindow", $"EnemyName \"{NameOf(second)}\"");
-			second.WaitFor("MatchWindow", $"EnemyName \"{NameOf(first)}\"");
+			FindMatch(first, second);
+			Assert.Equal(NameOf(second), Shown.Parse(first.Screen())["MatchWindow/EnemyName"].text);
+			Assert.Equal(NameOf(first), Shown.Parse(second.Screen())["MatchWindow/EnemyName"].text);
 		}
 	}
 
@@ -165,16 +175,18 @@ public class GameTests
 			string code = Shown.Parse(host.WaitFor("HostRoom"))["MatchCodeWindow/Code"].text;
 			Assert.Matches("^[0-9]{6}$", code);
 
+			void Join(string roomCode)
+			{
+				guest.Send("type MatchCodeWindow/Code " + roomCode);
+				guest.Click("MatchCodeWindow/JoinRoom/Join");
+			}
 			guest.Click("MainWindow/Mover/FriendMatch");
-			guest.Send("type MatchCodeWindow/Code 123");
-			guest.Click("MatchCodeWindow/JoinRoom/Join");
+			Join("123");
 			guest.WaitFor("请输入正确的房间代码");
-			guest.Send("type MatchCodeWindow/Code " + (code == "000000" ? "000001" : "000000"));
-			guest.Click("MatchCodeWindow/JoinRoom/Join");
+			Join(code == "000000" ? "000001" : "000000");
 			guest.WaitFor("房间不存在");
 
-			guest.Send("type MatchCodeWindow/Code " + code);
-			guest.Click("MatchCodeWindow/JoinRoom/Join");
+			Join(code);
 			guest.WaitFor($"已进入{NameOf(host)}的房间");
 			host.WaitFor($"{NameOf(guest)}已进入房间", "踢出");
 			Assert.Null(Shown.Parse(guest.Screen())["MatchCodeWindow/Prepare/Start"]);
@@ -182,8 +194,7 @@ public class GameTests
 			host.Click("MatchCodeWindow/Prepare/NotYou");
 			guest.WaitFor("你已离开了房间");
 			host.WaitFor("对手已离开房间");
-			guest.Send("type MatchCodeWindow/Code " + code);
-			guest.Click("MatchCodeWindow/JoinRoom/Join");
+			Join(code);
 			host.WaitFor($"{NameOf(guest)}已进入房间");
 			host.Click("MatchCodeWindow/Prepare/Start");
 			host.WaitFor("MatchWindow", $"EnemyName \"{NameOf(guest)}\"");

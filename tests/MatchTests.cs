@@ -41,16 +41,6 @@ public class MatchTests
 	/// <summary>Each score part's details, as they read once turned.</summary>
 	static string[] Breakdown(Shown area) => area["ScorePart"].All("Item").Select(_part => string.Join(" ", _part.All("Item").Select(_detail => _detail.text))).ToArray();
 
-	static void FindMatch(Client first, Client second)
-	{
-		first.Click("MainWindow/Mover/RankMatch");
-		first.WaitFor("BlockScreen");
-		Thread.Sleep(300);
-		second.Click("MainWindow/Mover/RankMatch");
-		first.WaitFor("MatchWindow");
-		second.WaitFor("MatchWindow");
-	}
-
 	[Fact]
 	public void RankedMatchIsPlayedToItsEnd()
 	{
@@ -69,7 +59,7 @@ public class MatchTests
 				a.WaitFor("\"1/12\"");
 				a.Click("SkillWindow/OK");
 				a.WaitFor("MainWindow");
-				FindMatch(a, b);
+				GameTests.FindMatch(a, b);
 
 				// Point 1: a plays first; a's first card is boom. Hands: red 1, green 2, blue 3, red 4, green 5.
 				a.Until(_shown => _shown["MatchWindow/Card"].All("CardOrig").Count() == 5, "five cards in hand");
@@ -123,7 +113,7 @@ public class MatchTests
 		using (var a = GameTests.SignIn())
 		using (var b = GameTests.SignIn())
 		{
-			FindMatch(a, b);
+			GameTests.FindMatch(a, b);
 			a.WaitFor(myTurn);
 			a.Send("esc");
 			a.WaitFor("放弃本局比赛？");
