@@ -470,7 +470,7 @@ public partial class MatchWindow : BaseWindow
             action = () =>
             {
                 MatchMgr.sington.QueryDiscard(currCanPlayInfo.sessionId, new int[] { view.card.id });
-                currCanPlayInfo = null;
+                DoneMyRound();
             },
         };
     }

@@ -80,6 +80,7 @@ public class MatchTests
 				b.Click("SelectDiscardWindow/Buttons/Confirm");
 				foreach (var (me, other, number) in new[] { (a, b, "3"), (b, a, "4"), (a, b, "4"), (b, a, "5"), (a, b, "5"), (b, a, "6") })
 					Play(me, other, number, "弃牌");
+				Assert.Null(Shown.Parse(b.Screen())["MatchWindow/Draw"]);
 
 				var won = SeeResult(a, "得分");
 				Assert.Equal("2", won["SelfArea/Score"].text);
@@ -130,13 +131,38 @@ public class MatchTests
 
 	static void Arrive<T>(T msg) => Network.sington.OnGetMsg<T>().Invoke(msg);
 
-	static CardInfo Card(int id, string skill) => new CardInfo { id = id, color = 0, number = id % 10, skill = skill };
+	static CardInfo Card(int id, string skill, int color = 0) => new CardInfo { id = id, color = color, number = id % 10, skill = skill };
+
+	[Fact]
+	public void DyeingTurnsTheFieldDiscolorMarksTheCardAndAnEmptiedFieldGetsItsColourBack()
+	{
+		Scene.Start();
+		MatchWindow.sington.Show();
+		Arrive(new MatchMgr.StartIppon());
+		var red = Scene.Find("MatchWindow/FieldLayout/FieldOrig[0]/Dyeing").gameObject;
+		Arrive(new MatchMgr.MyDrawCard { card = new[] { Card(1001, "dyeing", 1), Card(1002, "discolor", 2) } });
+		Scene.Frames(1);
+		Arrive(new MatchMgr.PlayCardHappened { card = Card(1001, "dyeing", 1), targetField = 0, byMe = true });
+		Arrive(new MatchMgr.PlayCardHappened { card = Card(1002, "discolor", 2), targetField = 0, byMe = true });
+		Scene.Frames(1);
+		Assert.True(red.activeSelf);
+		Assert.Equal("Dyeing_Green", red.GetComponent<UnityEngine.UI.Image>().sprite.name);
+		var discolor = Scene.Find("MatchWindow/Card").Cast<UnityEngine.Transform>().Where(_card => _card.name == "CardOrig").Select(_card => _card.Find("Discolor").gameObject).Single(_mark => _mark.activeSelf);
+		Assert.Equal("Discolor_Green", discolor.GetComponent<UnityEngine.UI.Image>().sprite.name);
+
+		Arrive(new MatchMgr.Boomed { cardId = new[] { 1001, 1002 } });
+		Scene.Frames(1);
+		Assert.False(red.activeSelf);
+		Assert.Empty(Scene.Find("MatchWindow/Card").Cast<UnityEngine.Transform>().Where(_card => _card.name == "CardOrig" && _card.gameObject.activeSelf));
+		MatchWindow.sington.Hide();
+	}
 
 	[Fact]
 	public void ScoreBreakdownBracketsADoubledBonusAndGivesTheDefenderHalf()
 	{
 		Scene.Start();
 		MatchWindow.sington.Show();
+		Arrive(new MatchMgr.StartIppon());
 		Arrive(new MatchMgr.MyDrawCard { card = new[] { Card(1001, "score2"), Card(1002, "double"), Card(1003, "") } });
 		Arrive(new MatchMgr.EnemyDrawCard { count = 1 });
 		Scene.Frames(1.5f);
