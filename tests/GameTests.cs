@@ -128,24 +128,32 @@ public class GameTests
 	}
 
 	[Fact]
-	public void RankingListsThePlayersInOrder()
+	public void RankingShowsPagesOfPlayers()
 	{
-		using (GameServer.Start())
-		using (var first = SignIn())
-		using (var second = SignIn())
+		using (var server = GameServer.Start())
 		{
-			first.Click("MainWindow/Mover/SeeRank");
-			var rank = Shown.Parse(first.WaitFor("RankWindow", "1/1"))["RankWindow"];
-			var rows = rank["Rank"].All("Item").ToList();
-			Assert.Equal(new[] { "1.", "2." }, rows.Select(_row => _row["Rank"].text));
-			Assert.Equal(new[] { NameOf(first), NameOf(second) }, rows.Select(_row => _row["Name"].text));
-			Assert.All(rows, _row => Assert.Equal("1级", _row["Level"].text));
-			Assert.All(rows, _row => Assert.Empty(_row["Star"].children));
-			Assert.Null(rank["Prev"]);
-			Assert.Null(rank["Next"]);
-			first.Click("RankWindow/Back");
-			first.WaitFor("MainWindow");
-			Assert.Null(Shown.Parse(first.Screen())["RankWindow"]);
+			for (int i = 0; i < 11; i++)
+				server.players["p" + i] = new GameServer.Player { id = "p" + i, name = "甲" + i, level = 12 - i, star = i % 3, order = i };
+			using (var client = SignIn())
+			{
+				client.Click("MainWindow/Mover/SeeRank");
+				var rank = client.Until(_shown => _shown["RankWindow/Page"].text == "1/2")["RankWindow"];
+				var rows = rank["Rank"].All("Item").ToList();
+				Assert.Equal(10, rows.Count);
+				Assert.Equal(new[] { "1.", "甲0", "12级" }, new[] { "Rank", "Name", "Level" }.Select(_part => rows[0][_part].text));
+				Assert.Equal(new[] { 0, 1, 2 }, rows.Take(3).Select(_row => _row["Star"].children.Count));
+				Assert.Null(rank["Prev"]);
+
+				client.Click("RankWindow/Next");
+				rows = client.Until(_shown => _shown["RankWindow/Page"].text == "2/2")["RankWindow/Rank"].All("Item").ToList();
+				Assert.Equal(new[] { "11.", "12." }, rows.Select(_row => _row["Rank"].text));
+				Assert.Equal(new[] { "甲10", NameOf(client) }, rows.Select(_row => _row["Name"].text));
+				Assert.Null(Shown.Parse(client.lastScreen)["RankWindow/Next"]);
+				client.Click("RankWindow/Prev");
+				client.Until(_shown => _shown["RankWindow/Page"].text == "1/2");
+				client.Click("RankWindow/Back");
+				client.Until(_shown => _shown["MainWindow"] != null && _shown["RankWindow"] == null);
+			}
 		}
 	}
 

@@ -62,7 +62,9 @@ public class MatchTests
 				GameTests.FindMatch(a, b);
 
 				// Point 1: a plays first; a's first card is boom. Hands: red 1, green 2, blue 3, red 4, green 5.
-				a.Until(_shown => _shown["MatchWindow/Card"].All("CardOrig").Count() == 5, "five cards in hand");
+				var start = a.Until(_shown => _shown["MatchWindow/Card"].All("CardOrig").Count() == 5, "five cards in hand")["MatchWindow"];
+				Assert.Equal("5:00", start["ThinkTime/SlowTime"].text);
+				Assert.Equal(3, start["Draw/Remain"].All("Item").Count());
 				b.Until(_shown => _shown["MatchWindow/EnemyHand"].All("Item").Count() == 5, "five cards in the enemy's hand");
 				Play(a, b, "2", "打出");
 				Play(b, a, "3", "打出");
@@ -78,7 +80,10 @@ public class MatchTests
 				b.Click("SelectDiscardWindow/Layout/Item[1]/Card");
 				b.WaitFor("2/2", "Confirm");
 				b.Click("SelectDiscardWindow/Buttons/Confirm");
-				foreach (var (me, other, number) in new[] { (a, b, "3"), (b, a, "4"), (a, b, "4"), (b, a, "5"), (a, b, "5"), (b, a, "6") })
+				Play(a, b, "3", "弃牌");
+				Turn(b, a);
+				Assert.Equal(2, Shown.Parse(b.Screen())["MatchWindow/Draw/Remain"].All("Item").Count());
+				foreach (var (me, other, number) in new[] { (b, a, "4"), (a, b, "4"), (b, a, "5"), (a, b, "5"), (b, a, "6") })
 					Play(me, other, number, "弃牌");
 				Assert.Null(Shown.Parse(b.Screen())["MatchWindow/Draw"]);
 
@@ -110,10 +115,12 @@ public class MatchTests
 	[Fact]
 	public void SurrenderByEscapeEndsTheMatchForBoth()
 	{
-		using (GameServer.Start())
+		using (var server = GameServer.Start())
 		using (var a = GameTests.SignIn())
 		using (var b = GameTests.SignIn())
 		{
+			var winner = server.players[b.deviceId];
+			(winner.level, winner.star, winner.maxStar) = (14, 4, 5);
 			GameTests.FindMatch(a, b);
 			a.WaitFor(myTurn);
 			a.Send("esc");
@@ -123,9 +130,10 @@ public class MatchTests
 			Assert.Equal("放弃对局", lost["SelfArea/ScorePart/Item/Item"].text);
 			Assert.Null(lost["EnemyArea/ScorePart/Item"]);
 			SeeResult(b, "获胜");
-			a.WaitFor("MainWindow");
-			b.WaitFor("MainWindow", "<Star>");
-			Assert.Null(Shown.Parse(a.Screen())["MatchWindow"]);
+			a.Until(_shown => _shown["MainWindow"] != null && _shown["MatchWindow"] == null);
+			var main = b.Until(_shown => _shown["MainWindow/Level"].text == "等级15");
+			Assert.Contains("从这个等级开始，在匹配对战中落败将会失去所有的", main["PopWindow/Panel/Text"].text);
+			Assert.Equal(5, main["MainWindow/Stars"].All("Item").Count());
 		}
 	}
 
