@@ -14,14 +14,12 @@ namespace UnityEngine.Events {
     public class UnityEvent : UnityEventBase {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.RemoveAll(c => c == call);
         public void Invoke() { foreach (var c in calls.ToArray()) c(); }
     }
 
     public class UnityEvent<T0> : UnityEventBase {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.RemoveAll(c => c == call);
         public void Invoke(T0 arg0) { foreach (var c in calls.ToArray()) c(arg0); }
     }
 }
@@ -33,16 +31,13 @@ namespace UnityEngine.EventSystems {
         public Vector2 delta;
     }
 
-    public enum EventTriggerType {
-        PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected,
-        Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel
-    }
+    public enum EventTriggerType { Drag = 5, BeginDrag = 13, EndDrag = 14 }
 
     public class EventTrigger : MonoBehaviour {
         public class TriggerEvent : UnityEvent<BaseEventData> { }
 
         public class Entry {
-            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public EventTriggerType eventID;
             public TriggerEvent callback = new TriggerEvent();
         }
 
@@ -101,8 +96,6 @@ namespace UnityEngine.UI {
         public class SliderEvent : UnityEvent<float> { }
         [SerializeField] float m_MinValue, m_MaxValue = 1, m_Value;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get => m_MinValue; set { m_MinValue = value; this.value = m_Value; } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; this.value = m_Value; } }
         public float value {
             get => m_Value;
             set {
