@@ -8,9 +8,9 @@ public class GameTests
 	const string guideQuestion = "此游戏没有新手引导流程";
 
 	/// <summary>Starts a client and skips the guide question of a first run.</summary>
-	internal static Client SignIn(string deviceId = null, string prefs = null)
+	internal static Client SignIn()
 	{
-		var client = new Client(deviceId, prefs);
+		var client = new Client();
 		client.WaitFor(guideQuestion);
 		client.Click("PopWindow/Button/Item[0]");
 		client.WaitFor("MainWindow");
