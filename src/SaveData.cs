@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Text;
@@ -9,10 +12,34 @@ public class SaveData {
 	private static Aes aes;
 
 	static SaveData() {
-		saveFormatter = new BinaryFormatter();
+		saveFormatter = new BinaryFormatter { Binder = new SaveBinder() };
 		aes = Aes.Create();
 		aes.Key = Encoding.ASCII.GetBytes("PLACEHOLDER_AES_KEY_32_BYTES_000");
 		aes.IV = Encoding.ASCII.GetBytes("PLACEHOLDER_IV16");
+	}
+
+	/// <summary>
+	/// Lets a save file name only the types a save holds: plain values, enums, and the generic
+	/// collections over them; any other type in the file stops the load.
+	/// </summary>
+	private class SaveBinder : SerializationBinder {
+		public override Type BindToType(string assemblyName, string typeName) {
+			var type = Type.GetType(typeName + ", " + assemblyName);
+			if (type == null || !Allowed(type)) {
+				throw new SerializationException(string.Format("Type \"{0}\" can't be in a save.", typeName));
+			}
+			return type;
+		}
+
+		static bool Allowed(Type type) {
+			if (type.IsArray) {
+				return Allowed(type.GetElementType());
+			}
+			if (type.IsGenericType) {
+				return type.Namespace == "System.Collections.Generic" && type.GetGenericArguments().All(Allowed);
+			}
+			return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(object);
+		}
 	}
 
 	private string saveFile;

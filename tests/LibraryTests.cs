@@ -128,6 +128,11 @@ public class LibraryTests
 		Assert.Equal(0, loaded.Get<int>("missing"));
 		Assert.Null(loaded.Get<string>("coins"));
 		Assert.Equal(0, loaded.Get<int>("name"));
+
+		// A file naming a type that no save holds is refused, not built.
+		save.Set("version", new Version(1, 2));
+		save.SaveToFile();
+		Assert.Throws<System.Runtime.Serialization.SerializationException>(() => save.Reload());
 		File.Delete(file);
 	}
 }
