@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using UnityEngine;
@@ -15,7 +16,8 @@ public class Network
 	TcpClient client;
 	BinaryWriter writer;
 	Dictionary<Type,object> listenerMap = new Dictionary<Type,object>();
-	Queue<object> msgQueue = new Queue<object>();
+	// Filled on the reading thread and emptied on the main thread.
+	ConcurrentQueue<object> msgQueue = new ConcurrentQueue<object>();
 	
 	public static Network sington{ get{ return Sington<Network>.instance; } }
 	
@@ -47,6 +49,8 @@ public class Network
 					
 					msgQueue.Enqueue(MsgBufferConverter.sington.Parse(buffer));
 				}
+				// The peer closed the connection: Connected stays true, so close it to end the loop.
+				catch(EndOfStreamException){ client.Close(); }
 				catch(Exception ex){ Debug.Log(ex); }
 			}
 		}
@@ -85,7 +89,8 @@ public class Network
 		{
 			yield return new WaitUntil(()=>msgQueue.Count>0);
 			
-			object msg = msgQueue.Dequeue();
+			object msg;
+			msgQueue.TryDequeue(out msg);
 			
 			if(!listenerMap.ContainsKey(msg.GetType())) continue;
 			
@@ -103,8 +108,12 @@ public class Network
 			{
 				byte[] buffer = MsgBufferConverter.sington.Convert(msg);
 				buffer = MsgEncryptor.sington.Encrypt(buffer);
-				writer.Write(buffer.Length);
-				writer.Write(buffer);
+				// One frame at a time, so frames sent at once don't interleave.
+				lock(writer)
+				{
+					writer.Write(buffer.Length);
+					writer.Write(buffer);
+				}
 				return true;
 			}
 			catch(Exception ex){
@@ -138,10 +147,11 @@ public class Network
 	
 	public void Disconnect()
 	{
-		if(client.Connected)
+		// Closed even when the connection has dropped; writer is null if it never connected.
+		if(client != null)
 		{
 			client.Close();
-			writer.Dispose();
+			writer?.Dispose();
 		}
 	}
 }

@@ -14,6 +14,7 @@ sealed class Client : IDisposable
 	readonly BlockingCollection<string> lines = new BlockingCollection<string>();
 	public readonly string deviceId, prefs;
 	public string lastScreen = "";
+	public int errorLines;
 
 	public Client(string _deviceId = null, string _prefs = null, string wwwServer = "127.0.0.1:2334")
 	{
@@ -33,7 +34,7 @@ sealed class Client : IDisposable
 		start.Environment["WWW_SERVER"] = wwwServer;
 		process = Process.Start(start);
 		process.OutputDataReceived += (_, _line) => { if (_line.Data != null) lines.Add(_line.Data); };
-		process.ErrorDataReceived += (_, _line) => { };
+		process.ErrorDataReceived += (_, _line) => Interlocked.Increment(ref errorLines);
 		process.BeginOutputReadLine();
 		process.BeginErrorReadLine();
 	}

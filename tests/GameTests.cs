@@ -35,6 +35,19 @@ public class GameTests
 	{
 		using (var client = new Client())
 			client.WaitFor("连接服务器失败");
+
+		// The server going away leaves the client idle, and the next request says so.
+		using (var server = GameServer.Start())
+		using (var client = SignIn())
+		{
+			server.Dispose();
+			Thread.Sleep(1000);
+			int errorLines = client.errorLines;
+			Thread.Sleep(1000);
+			Assert.InRange(client.errorLines - errorLines, 0, 10);
+			client.Click("MainWindow/Mover/SeeRank");
+			client.WaitFor("服务器连接异常");
+		}
 	}
 
 	[Fact]
