@@ -2,13 +2,15 @@ using SystemTimer = System.Timers;
 using System;
 using System.Reflection;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.IO;
 
 public class MsgBufferConverter
 {
 	public static MsgBufferConverter sington { get { return Sington<MsgBufferConverter>.instance; } }
 
-	Dictionary<Type, Action<object, BinaryWriter>> writerCache = new Dictionary<Type, Action<object, BinaryWriter>>();
+	// Concurrent, as Network converts messages on several pool threads at once.
+	ConcurrentDictionary<Type, Action<object, BinaryWriter>> writerCache = new ConcurrentDictionary<Type, Action<object, BinaryWriter>>();
 	public byte[] Convert(object msg)
 	{
 		using (var ms = new MemoryStream())
