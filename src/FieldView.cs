@@ -108,6 +108,9 @@ public class FieldView:BaseUIGroup
 			imageDyeing.color = new Color(1,1,1,1-rate);
 			
 			yield return null;
+			
+			// Dyed again during the fade: the new dye keeps the image.
+			if(fieldColor!=baseColor) yield break;
 		}
 		
 		// Hidden only after the fade ends, so Dyeing later has to turn it back on.

@@ -162,6 +162,17 @@ public class MatchTests
 		Scene.Frames(1);
 		Assert.False(red.activeSelf);
 		Assert.Empty(Scene.Find("MatchWindow/Card").Cast<UnityEngine.Transform>().Where(_card => _card.name == "CardOrig" && _card.gameObject.activeSelf));
+
+		// Dyed again while the emptied field's dye fades: the new dye stays.
+		Arrive(new MatchMgr.MyDrawCard { card = new[] { Card(1003, "dyeing", 2), Card(1004, "dyeing", 1) } });
+		Scene.Frames(1);
+		Arrive(new MatchMgr.PlayCardHappened { card = Card(1003, "dyeing", 2), targetField = 0, byMe = true });
+		Scene.Frames(1);
+		Arrive(new MatchMgr.Boomed { cardId = new[] { 1003 } });
+		Arrive(new MatchMgr.PlayCardHappened { card = Card(1004, "dyeing", 1), targetField = 0, byMe = true });
+		Scene.Frames(1);
+		Assert.True(red.activeSelf);
+		Assert.Equal(("Dyeing_Green", 1f), (red.GetComponent<UnityEngine.UI.Image>().sprite.name, red.GetComponent<UnityEngine.UI.Image>().color.a));
 		MatchWindow.sington.Hide();
 	}
 
