@@ -79,11 +79,12 @@ public class CardBackPoper : MonoBehaviour {
 
 	/// <summary>
 	/// Snapshots the targets once, so cards pushed or popped mid-tween wait for the next
-	/// ReposTween. Arc rates run 1/total to total/total; with 3 cards that is 0.33, 0.67 and 1.
+	/// ReposTween. Arc rates run 1/(count+1) to count/(count+1), centred on the arc; with 3 cards
+	/// that is 0.25, 0.5 and 0.75.
 	/// </summary>
 	IEnumerator ReposTween() {
 		int i = 0;
-		int total = cards.Count;
+		int total = cards.Count + 1;
 		var _tweenList = cards.Select(_card => new {
 			target = _card,
 			fromSet = TransformMerge.From(_card),
