@@ -18,7 +18,8 @@ public abstract class BaseDataMap<TKey, TValue> where TValue : new() {
 
 	protected BaseDataMap(string _dataName) {
 		dataName = _dataName;
-		LoadAsset(Resources.Load<TextAsset>(string.Format("Data/{0}", dataName)).text);
+		// A missing file, as for an unknown table, gives an empty map.
+		LoadAsset(Resources.Load<TextAsset>(string.Format("Data/{0}", dataName))?.text ?? string.Empty);
 	}
 
 	void LoadAsset(string text) {
