@@ -104,6 +104,7 @@ public class SkillGroup : BaseUIGroup, IView<SkillMgr.SkillInfo>
         this.lang = DataMap<string, SkillLang>.data[_data.name];
         // Reset because views are reused for other skills.
         clickToBuy = false;
+        currCount = 0;
 
         if (isLock)
             SetLockView(_data.lockLevel);
