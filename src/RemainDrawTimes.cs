@@ -23,7 +23,7 @@ public class RemainDrawTimes : MonoBehaviour {
 			// Values above three show all three cards; zero or negative hides them all.
 			cards[i].SetActive(i < times);
 			if(i < times) {
-				arcRect.Get((float)(i + 1) / (times + 1)).Apply(cards[i].transform);
+				arcRect.Get((float)(i + 1) / (System.Math.Min(times, cards.Length) + 1)).Apply(cards[i].transform);
 			}
 		}
 	}
