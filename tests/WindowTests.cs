@@ -79,6 +79,19 @@ public class WindowTests
 	}
 
 	[Fact]
+	public void AStarTurnsByItsRotationCurve()
+	{
+		var window = Object.Instantiate(Resources.Load<GameObject>("Prefab/MainWindow"));
+		window.SetActive(true);
+		var star = window.transform.Find("Stars").Find("Item");
+		star.gameObject.SetActive(true);
+		star.GetComponent<StarSwitch>().SetState(true);
+		PlayerLoop.RunFrame(0.25f);
+		Assert.Equal(Quaternion.Euler(0, 0, 180), star.localRotation);
+		Object.Destroy(window);
+	}
+
+	[Fact]
 	public void StageWindowsStackAndEscapeReachesOnlyTheTop()
 	{
 		GuideWindow.sington.Show();
