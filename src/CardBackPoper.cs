@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections;
 /// <summary>
 /// Keeps a fanned stack of card backs laid out along the sibling ArcRect; inactive cards are pooled
-/// in poor and reused before new copies of orig are made.
+/// in pool and reused before new copies of orig are made.
 /// </summary>
 public class CardBackPoper : MonoBehaviour {
 	ArcRect arcRect;
@@ -12,7 +12,7 @@ public class CardBackPoper : MonoBehaviour {
 	public Vector2 bornPos;
 
 	Stack<Transform> cards = new Stack<Transform>();
-	Stack<Transform> poor = new Stack<Transform>();
+	Stack<Transform> pool = new Stack<Transform>();
 
 	IEnumerator tween;
 
@@ -37,7 +37,7 @@ public class CardBackPoper : MonoBehaviour {
 	public void Clear() {
 		foreach(Transform _card in cards) {
 			_card.gameObject.SetActive(false);
-			poor.Push(_card);
+			pool.Push(_card);
 		}
 		cards.Clear();
 	}
@@ -51,7 +51,7 @@ public class CardBackPoper : MonoBehaviour {
 		nextSet.position = bornPos;
 		
 		for(int i = 0; i < count; i++) {
-			var _card = poor.Count > 0 ? poor.Pop() : orig.CopyTo(transform).transform;
+			var _card = pool.Count > 0 ? pool.Pop() : orig.CopyTo(transform).transform;
 			_card.gameObject.SetActive(true);
 			_card.SetAsLastSibling();
 
@@ -74,7 +74,7 @@ public class CardBackPoper : MonoBehaviour {
 
 	public void ReturnInst(Transform inst) {
 		inst.gameObject.SetActive(false);
-		poor.Push(inst);
+		pool.Push(inst);
 	}
 
 	/// <summary>

@@ -40,7 +40,7 @@ public class IpponWindow : BaseWindow
 	[BindPath("SelfArea")]
 	ScorePanel selfScore;
 	[BindPath("EnemyArea")]
-	ScorePanel emenyScore;
+	ScorePanel enemyScore;
 	
 	/// <summary>
 	/// Indexed by win + 2*completed: 0 enemy scores, 1 we score, 2 lost, 3 won.
@@ -67,7 +67,7 @@ public class IpponWindow : BaseWindow
 	{
 		Show();
 		selfScore.ShowScore(self);
-		emenyScore.ShowScore(enemy);
+		enemyScore.ShowScore(enemy);
 		
 		int rslt = 0;
 		if(win) rslt ++;
@@ -88,7 +88,7 @@ public class IpponWindow : BaseWindow
 		
 		textResult.text = rsltText[win ? 3 : 2];
 		selfScore.ShowEmpty(!win);
-		emenyScore.ShowEmpty(win);
+		enemyScore.ShowEmpty(win);
 		
 		ShowResultText();
 	}

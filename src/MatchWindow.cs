@@ -66,8 +66,8 @@ public partial class MatchWindow : BaseWindow
     MatchMgr.GameFinish gameResult;
 
     Dictionary<int, CardView> cardViewMap = new Dictionary<int, CardView>();
-    Stack<CardView> cardViewsPoor = new Stack<CardView>();
-    Stack<Transform> cardBackPoor = new Stack<Transform>();
+    Stack<CardView> cardViewPool = new Stack<CardView>();
+    Stack<Transform> cardBackPool = new Stack<Transform>();
 
     public MatchWindow()
     {
@@ -347,10 +347,10 @@ public partial class MatchWindow : BaseWindow
     void DrawSelectDiscard()
     {
         // Offers the current hand, in on-screen order, for choosing discards before drawing.
-        SelectDiscardWindow.sington.ShowHand(GetCurrHand().Select(_view => _view.card), DesideDrawDiscard);
+        SelectDiscardWindow.sington.ShowHand(GetCurrHand().Select(_view => _view.card), DecideDrawDiscard);
     }
 
-    void DesideDrawDiscard(int[] cardId)
+    void DecideDrawDiscard(int[] cardId)
     {
         MatchMgr.sington.QueryDiscard(currCanPlayInfo.sessionId, cardId);
         // Sending the discard ends the turn on this side, which hides the draw button and drops
@@ -383,11 +383,11 @@ public partial class MatchWindow : BaseWindow
 
     void ClearCardView()
     {
-        // This copies the values first because RecyleCardView removes entries from the map while
+        // This copies the values first because RecycleCardView removes entries from the map while
         // the loop runs.
         foreach (CardView view in cardViewMap.Values.ToList())
         {
-            RecyleCardView(view);
+            RecycleCardView(view);
         }
         foreach (FieldView field in fields)
         {
@@ -395,11 +395,11 @@ public partial class MatchWindow : BaseWindow
         }
     }
 
-    void RecyleCardView(CardView view)
+    void RecycleCardView(CardView view)
     {
         cardViewMap.Remove(view.card.id);
         view.Hide();
-        cardViewsPoor.Push(view);
+        cardViewPool.Push(view);
     }
 
     List<CardView> GetCurrHand()
@@ -428,8 +428,8 @@ public partial class MatchWindow : BaseWindow
 
     CardView GenCardView(CardInfo card)
     {
-        CardView view = cardViewsPoor.Count > 0
-            ? cardViewsPoor.Pop()
+        CardView view = cardViewPool.Count > 0
+            ? cardViewPool.Pop()
             : new CardView(SundryTools.CopyTo(gameobjectCardOrig, recttransformCard));
         // Hand order is taken from sibling index, so a new or reused view goes to the end.
         view.go.transform.SetAsLastSibling();
@@ -539,8 +539,8 @@ public partial class MatchWindow : BaseWindow
     {
         CardView view = newDraw.Dequeue();
         TransformMerge final = arcrectArc.Get((float)order / total, true);
-        Transform cardback = cardBackPoor.Count > 0
-            ? cardBackPoor.Pop()
+        Transform cardback = cardBackPool.Count > 0
+            ? cardBackPool.Pop()
             : SundryTools.CopyTo(gameobjectCardBackOrig, recttransformCard).transform;
         cardback.SetAsLastSibling();
         cardback.gameObject.SetActive(true);
@@ -559,7 +559,7 @@ public partial class MatchWindow : BaseWindow
         // The card back returns to the pool before the face card appears, so a following draw can
         // reuse it.
         cardback.gameObject.SetActive(false);
-        cardBackPoor.Push(cardback);
+        cardBackPool.Push(cardback);
         if (newDraw.Count > 0)
         {
             // The next drawn card starts only once this card back has finished flying. Cards
@@ -628,7 +628,7 @@ public partial class MatchWindow : BaseWindow
         }
         foreach (CardView view in discard)
         {
-            RecyleCardView(view);
+            RecycleCardView(view);
         }
     }
 
@@ -684,7 +684,7 @@ public partial class MatchWindow : BaseWindow
             cardView.SetAlpha(1f - rate);
             yield return null;
         }
-        RecyleCardView(cardView);
+        RecycleCardView(cardView);
     }
 
     void PlayCardTween(bool isMine, CardInfo card, FieldView field)
@@ -807,7 +807,7 @@ public partial class MatchWindow : BaseWindow
         }
         foreach (int id in cardId)
         {
-            RecyleCardView(cardViewMap[id]);
+            RecycleCardView(cardViewMap[id]);
         }
     }
 
@@ -837,7 +837,7 @@ public partial class MatchWindow : BaseWindow
             // The old hand views leave the Hand state before recycling, so the draw below counts
             // only the new cards.
             view.state = CardStateType.Discard;
-            RecyleCardView(view);
+            RecycleCardView(view);
         }
         // The new hand is dealt only after the old hand has shrunk away.
         DrawCardTween(_newCard);

@@ -75,8 +75,8 @@ namespace Tweener {
 			Play();
 		}
 
-		public void Replay(bool foward) {
-			reverse = !foward;
+		public void Replay(bool forward) {
+			reverse = !forward;
 			Replay();
 		}
 
@@ -88,8 +88,8 @@ namespace Tweener {
 			Update();
 		}
 
-		public void Play(bool foward) {
-			reverse = !foward;
+		public void Play(bool forward) {
+			reverse = !forward;
 			Play();
 		}
 
