@@ -193,10 +193,10 @@ public static class ValueParse {
 		if(type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) {
 			var argument = type.GetGenericArguments()[0];
 			var answer = Activator.CreateInstance(type);
-			var _F = type.GetMethod("Add");
+			var add = type.GetMethod("Add");
 			// List cells are split on ';' and one trailing ';' is ignored.
 			foreach(var value in str.TrimEnd(';').Split(';')) {
-				_F.Invoke(answer, new object[]{ParseItem(value, argument)});
+				add.Invoke(answer, new object[]{ParseItem(value, argument)});
 			}
 			return answer;
 		}

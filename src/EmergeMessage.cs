@@ -9,7 +9,7 @@ public class EmergeMessage:BaseUIGroup
 	[BindPath]
 	Tweener.TweenerCtrl tweenerSelf;
 	[BindPath("Content")]
-	Text labelexContent;
+	Text textContent;
 	
 	/// <summary>
 	/// Parented to the root canvas, and the width is set to fit the text.
@@ -18,8 +18,8 @@ public class EmergeMessage:BaseUIGroup
 	{
 		go.transform.SetParent(BaseWindow.rootCanvas,false);
 		
-		labelexContent.text = text;
-		recttransformSelf.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal,labelexContent.preferredWidth);
+		textContent.text = text;
+		recttransformSelf.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal,textContent.preferredWidth);
 		
 		// The object destroys itself once the tweener's duration has passed.
 		tweenerSelf.StartCoroutine(DestroyAfterHide());
