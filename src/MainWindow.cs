@@ -146,7 +146,7 @@ public class MainWindow : BaseWindow
             // The warning appears only when the level just reached is exactly 15.
             if ( player.level == 15 )
             {
-                PopWindow.Adapt( string.Format( "从这个等级开始，在匹配对战中落败将会失去所有的{0}，但等级不会降低。", "<color=yellow>★</color>" ) )
+                PopWindow.Adapt( string.Format( "从这个等级开始，在匹配对战中落败将会失去所有的{0}，但等级不会降低。", Config.starText ) )
                     .Push( "知道了", null )
                     .Confirm();
             }

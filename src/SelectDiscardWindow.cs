@@ -66,7 +66,7 @@ public class SelectDiscardWindow : BaseWindow
         else
         {
             // A third card is refused; returning false leaves its marker off.
-            if (selected.Count == 2)
+            if (selected.Count == needSelect)
                 return false;
             selected.Add(cardId);
             UpdateCount();

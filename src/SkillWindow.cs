@@ -31,8 +31,8 @@ public class SkillWindow : BaseWindow
         set
         {
             _totalCount = value;
-            // 12 is the deck limit also enforced in SkillGroup.Add.
-            textCount.text = $"{_totalCount}/{12}";
+            // maxSkillCount is the deck limit also enforced in SkillGroup.Add.
+            textCount.text = $"{_totalCount}/{SkillMgr.maxSkillCount}";
         }
     }
 
@@ -149,7 +149,7 @@ public class SkillGroup : BaseUIGroup, IView<SkillMgr.SkillInfo>
         // Adding stops at the skill's own maximum and at 12 across all skills.
         if (currCount >= maxCount)
             return;
-        if (SkillWindow.sington.totalCount >= 12)
+        if (SkillWindow.sington.totalCount >= SkillMgr.maxSkillCount)
             return;
         currCount++;
         RefreshCount();
