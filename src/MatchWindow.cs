@@ -3,13 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Msg = MatchMgr;
 
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using Generic = System.Collections.Generic;
 
 public partial class MatchWindow : BaseWindow
 {
@@ -208,16 +206,15 @@ public partial class MatchWindow : BaseWindow
         foreach (int targetId in info.targetId)
         {
             // Each action captures its own target id, so every button sends its own choice.
-            int id = targetId;
             MatchAction _action = new MatchAction
             {
-                action = () => MatchMgr.sington.QuerySelectEffect(info.sessionId, id),
+                action = () => MatchMgr.sington.QuerySelectEffect(info.sessionId, targetId),
             };
             switch (info.trigger.skill)
             {
                 case "dispel":
                 case "boom":
-                    FieldView field = fields[id];
+                    FieldView field = fields[targetId];
                     _action.name = "移除";
                     _action.color = ViewColor.of[field.fieldColor];
                     // The field's base colour is shown only when the current colour has been

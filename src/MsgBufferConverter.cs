@@ -1,4 +1,3 @@
-using SystemTimer = System.Timers;
 using System;
 using System.Reflection;
 using System.Collections.Generic;

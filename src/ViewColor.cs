@@ -7,11 +7,11 @@ public class ViewColor
 
 	Dictionary<CardColor, Color> map = new Dictionary<CardColor, Color>
 	{
-		{ CardColor.Red, (Color)new Color32 (0xde,0x5e,0x58,0xff) },
-		{ CardColor.Green, (Color)new Color32 (0x33,0xbd,0x3d,0xff) },
-		{ CardColor.Blue, (Color)new Color32 (0x58,0x9e,0xd5,0xff) },
+		{ CardColor.Red, new Color32 (0xde,0x5e,0x58,0xff) },
+		{ CardColor.Green, new Color32 (0x33,0xbd,0x3d,0xff) },
+		{ CardColor.Blue, new Color32 (0x58,0x9e,0xd5,0xff) },
 	};
-	public readonly Color gray = (Color)new Color32 (0xc0, 0xc0, 0xc0, 0xff);
+	public readonly Color gray = new Color32 (0xc0, 0xc0, 0xc0, 0xff);
 
 	ViewColor() { }
 
