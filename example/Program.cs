@@ -1,5 +1,5 @@
 // The host's part, standing in for the engine's player: builds the scene that Launch lives in, runs
-// the frame loop, and stands in for the screen and the mouse on the console (commands in PLAN.md).
+// the frame loop, and stands in for the screen and the mouse on the console (commands in README.md).
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;

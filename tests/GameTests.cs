@@ -2,7 +2,7 @@ using System.Linq;
 using System.Threading;
 using Xunit;
 
-/// <summary>The jobs from sign-in to finding an opponent, each client a run of example/ against the server stand-in.</summary>
+/// <summary>The game from sign-in to finding an opponent, each client a run of example/ against the server stand-in.</summary>
 public class GameTests
 {
 	const string guideQuestion = "此游戏没有新手引导流程";

@@ -1,4 +1,4 @@
-// Stands in for the game's server: TCP on 127.0.0.1 in the client's own wire format (see server-standin.md).
+// Stands in for the game's server: TCP on 127.0.0.1 in the client's own wire format.
 // Players, names, skills, ranking and finding an opponent are here; the match rules are in Match.cs.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stands in for the game's server: the rules of one match (see server-standin.md, "A match").
+// Stands in for the game's server: the rules of one match.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,6 @@
 // Stands in for the Unity engine's prefab assets: builds a GameObject tree from a prefab view text
-// (format in the project's PLAN.md, "Prefab views"). The tree is an asset, not in the scene.
+// (one object a line, indented by depth: "NAME COMPONENT...", "-NAME" starting inactive,
+// ".COMPONENT.FIELD VALUE" setting a field of the object above). The tree is an asset, not in the scene.
 using System;
 using System.Collections;
 using System.Collections.Generic;
